@@ -1,5 +1,4 @@
 using Hyperspectral.ReflCharFile;
-using Hyperspectral.Spectral;
 using Hyperspectral.SpectralFile;
 using Hyperspectral.SpectralProc;
 using Hyperspectral.Tools;

@@ -10,8 +10,8 @@ namespace BrireTo.IQ.Handles
 #pragma warning disable CS0168
     internal class FuncHandler
     {
-        private SpectraOfLine lineHandles = SpectraFactory.SpectraOfLine(Hyperspectral.SpectralFile.EnumInterleave.BIP);
-        private SpectraOfSPE speHandles = SpectraFactory.SpectraOfSPE(Hyperspectral.SpectralFile.EnumInterleave.BIP);
+        private SpectraOfLine lineHandles = SpectraFactory.SpectraOfLine(Hyperspectral.SpectralFile.EnumInterleave.BIL);
+        private SpectraOfSPE speHandles = SpectraFactory.SpectraOfSPE(Hyperspectral.SpectralFile.EnumInterleave.BIL);
         private SpectraOfPoint pointHandles = SpectraFactory.SpectraOfPoint(Hyperspectral.SpectralFile.EnumInterleave.BIP);
 
         /// <summary>
