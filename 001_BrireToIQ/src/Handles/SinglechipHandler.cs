@@ -37,6 +37,21 @@ namespace BrireTo.IQ.Handles
         static Singlechip singlechip = new Singlechip { };
 
         /// <summary>
+        /// 设备信息（控制板最近一次报告的内容）
+        /// </summary>
+        public static DeviceInfo Info => singlechip.Info;
+
+        /// <summary>
+        /// 写入设备信息，随后发送心跳，使 Info 为控制板现在报告的内容
+        /// </summary>
+        public static bool WriteDeviceInfo(DeviceInfo info)
+        {
+            var result = Task.Run(() => singlechip.SendDeviceInfo(info)).GetAwaiter().GetResult();
+            Task.Run(() => singlechip.SendHeartbeat()).GetAwaiter().GetResult();
+            return result.Success && result.Value;
+        }
+
+        /// <summary>
         /// 打开
         /// </summary>
         /// <returns></returns>
@@ -169,7 +184,7 @@ namespace BrireTo.IQ.Handles
 
                 // BatteryLifePercent is 0..1, scaled here to 0..100 to compare with the device
                 // level.
-                var wBattery = SystemInformation.PowerStatus.BatteryLifePercent * 100;
+                var wBattery = PcBatteryLifePercent() * 100;
                 var dBattery = battery.ElectricityLevel;
 
                 GlobalSettings.ApplyInfo.ChargingLearningCompletion = battery.ChargingLearningCompletion;
@@ -217,6 +232,24 @@ namespace BrireTo.IQ.Handles
                         }
                     }
                 }
+            }
+        }
+
+        /// <summary>
+        /// 电脑电池电量(0..1)。Mono 的 WinForms 未实现 PowerStatus，此时读取 Linux 的
+        /// /sys/class/power_supply/BAT*/capacity；没有电池的电脑按充满计。
+        /// </summary>
+        static float PcBatteryLifePercent()
+        {
+            try
+            {
+                return SystemInformation.PowerStatus.BatteryLifePercent;
+            }
+            catch (NotImplementedException)
+            {
+                var dir = "/sys/class/power_supply";
+                var file = System.IO.Directory.Exists(dir) ? System.IO.Directory.GetDirectories(dir, "BAT*").Select(d => System.IO.Path.Combine(d, "capacity")).FirstOrDefault(System.IO.File.Exists) : null;
+                return file == null ? 1f : float.Parse(System.IO.File.ReadAllText(file).Trim()) / 100;
             }
         }
 

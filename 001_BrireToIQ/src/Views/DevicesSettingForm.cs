@@ -9,7 +9,6 @@ namespace BrireTo.IQ.Views
     using BrireToCamHelper;
     using FS2XCameras;
     using Globalization;
-    using Hyperspectral.Tables;
     using Popups;
     using System;
     using System.Diagnostics;

@@ -1,6 +1,6 @@
 using DevExpress.XtraEditors;
 using BrireTo.IQ.Globals;
-using Globalization;
+using BrireTo.IQ.Globalization;
 using Log;
 using System;
 using System.ComponentModel;

@@ -1,0 +1,192 @@
+namespace BrireTo.IQ.Views
+{
+    using DevExpress.XtraEditors;
+    using DevExpress.XtraLayout;
+    using BrireTo.IQ.Controls;
+    using System.ComponentModel;
+    using System.Drawing;
+    using System.Windows.Forms;
+
+    partial class FactorySettingForm
+    {
+        private IContainer components = null;
+        private LayoutControl layoutControl1;
+        private LayoutControlGroup Root;
+        private TextEdit txtDeviceCode, txtInternalNumber, txtDisplayModel, txtSerialNumber, txtSoftwareVersion, txtHardwareVersion;
+        private CheckEdit chkIsPrototype, chkIsNeutral, chkBlackCalibrationShutter, chkEnableWavelength, chkEnableMotor;
+        private LabelControl lbState;
+        private SimpleButtonEx btnSave, btnClose;
+        private LayoutControlItem layoutControlItem1, layoutControlItem2, layoutControlItem3, layoutControlItem4, layoutControlItem5, layoutControlItem6, layoutControlItem7, layoutControlItem8, layoutControlItem9, layoutControlItem10, layoutControlItem11, layoutControlItem12, layoutControlItem13, layoutControlItem14;
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        private void InitializeComponent()
+        {
+            layoutControl1 = new LayoutControl();
+            Root = new LayoutControlGroup();
+            txtDeviceCode = new TextEdit();
+            txtInternalNumber = new TextEdit();
+            txtDisplayModel = new TextEdit();
+            txtSerialNumber = new TextEdit();
+            txtSoftwareVersion = new TextEdit();
+            txtHardwareVersion = new TextEdit();
+            chkIsPrototype = new CheckEdit();
+            chkIsNeutral = new CheckEdit();
+            chkBlackCalibrationShutter = new CheckEdit();
+            chkEnableWavelength = new CheckEdit();
+            chkEnableMotor = new CheckEdit();
+            lbState = new LabelControl();
+            btnSave = new SimpleButtonEx();
+            btnClose = new SimpleButtonEx();
+            layoutControlItem1 = new LayoutControlItem();
+            layoutControlItem2 = new LayoutControlItem();
+            layoutControlItem3 = new LayoutControlItem();
+            layoutControlItem4 = new LayoutControlItem();
+            layoutControlItem5 = new LayoutControlItem();
+            layoutControlItem6 = new LayoutControlItem();
+            layoutControlItem7 = new LayoutControlItem();
+            layoutControlItem8 = new LayoutControlItem();
+            layoutControlItem9 = new LayoutControlItem();
+            layoutControlItem10 = new LayoutControlItem();
+            layoutControlItem11 = new LayoutControlItem();
+            layoutControlItem12 = new LayoutControlItem();
+            layoutControlItem13 = new LayoutControlItem();
+            layoutControlItem14 = new LayoutControlItem();
+            ((ISupportInitialize)layoutControl1).BeginInit();
+            layoutControl1.SuspendLayout();
+            SuspendLayout();
+            layoutControl1.Controls.AddRange(new Control[] { txtDeviceCode, txtInternalNumber, txtDisplayModel, txtSerialNumber, txtSoftwareVersion, txtHardwareVersion, chkIsPrototype, chkIsNeutral, chkBlackCalibrationShutter, chkEnableWavelength, chkEnableMotor, lbState, btnSave, btnClose });
+            layoutControl1.Dock = DockStyle.Fill;
+            layoutControl1.Name = "layoutControl1";
+            layoutControl1.Root = Root;
+            txtDeviceCode.Name = "txtDeviceCode";
+            txtDeviceCode.Size = new Size(772, 28);
+            txtInternalNumber.Name = "txtInternalNumber";
+            txtInternalNumber.Size = new Size(772, 28);
+            txtDisplayModel.Name = "txtDisplayModel";
+            txtDisplayModel.Size = new Size(772, 28);
+            txtSerialNumber.Name = "txtSerialNumber";
+            txtSerialNumber.Size = new Size(772, 28);
+            txtSoftwareVersion.Name = "txtSoftwareVersion";
+            txtSoftwareVersion.Size = new Size(772, 28);
+            txtHardwareVersion.Name = "txtHardwareVersion";
+            txtHardwareVersion.Size = new Size(772, 28);
+            chkIsPrototype.Name = "chkIsPrototype";
+            chkIsPrototype.Text = "样机";
+            chkIsNeutral.Name = "chkIsNeutral";
+            chkIsNeutral.Text = "中性镜片";
+            chkBlackCalibrationShutter.Name = "chkBlackCalibrationShutter";
+            chkBlackCalibrationShutter.Text = "黑色校准需要挡板";
+            chkEnableWavelength.Name = "chkEnableWavelength";
+            chkEnableWavelength.Text = "启用内阶";
+            chkEnableMotor.Name = "chkEnableMotor";
+            chkEnableMotor.Text = "启用步进电机";
+            lbState.Name = "lbState";
+            btnSave.Name = "btnSave";
+            btnSave.Size = new Size(176, 36);
+            btnSave.Text = "保存";
+            btnSave.Click += btnSave_Click;
+            btnClose.Name = "btnClose";
+            btnClose.Size = new Size(176, 36);
+            btnClose.Text = "关闭";
+            btnClose.Click += btnClose_Click;
+            Root.GroupBordersVisible = false;
+            Root.Items.AddRange(new BaseLayoutItem[] { layoutControlItem1, layoutControlItem2, layoutControlItem3, layoutControlItem4, layoutControlItem5, layoutControlItem6, layoutControlItem7, layoutControlItem8, layoutControlItem9, layoutControlItem10, layoutControlItem11, layoutControlItem12, layoutControlItem13, layoutControlItem14 });
+            Root.Name = "Root";
+            Root.Padding = new DevExpress.XtraLayout.Utils.Padding(20, 20, 20, 20);
+            Root.Size = new Size(820, 640);
+            Root.TextVisible = false;
+            layoutControlItem1.Control = txtDeviceCode;
+            layoutControlItem1.Location = new Point(0, 0);
+            layoutControlItem1.Name = "layoutControlItem1";
+            layoutControlItem1.Size = new Size(780, 60);
+            layoutControlItem1.Text = "设备编码";
+            layoutControlItem1.TextSize = new Size(120, 22);
+            layoutControlItem2.Control = txtInternalNumber;
+            layoutControlItem2.Location = new Point(0, 60);
+            layoutControlItem2.Name = "layoutControlItem2";
+            layoutControlItem2.Size = new Size(780, 60);
+            layoutControlItem2.Text = "内部编号";
+            layoutControlItem2.TextSize = new Size(120, 22);
+            layoutControlItem3.Control = txtDisplayModel;
+            layoutControlItem3.Location = new Point(0, 120);
+            layoutControlItem3.Name = "layoutControlItem3";
+            layoutControlItem3.Size = new Size(780, 60);
+            layoutControlItem3.Text = "显示型号";
+            layoutControlItem3.TextSize = new Size(120, 22);
+            layoutControlItem4.Control = txtSerialNumber;
+            layoutControlItem4.Location = new Point(0, 180);
+            layoutControlItem4.Name = "layoutControlItem4";
+            layoutControlItem4.Size = new Size(780, 60);
+            layoutControlItem4.Text = "序列号";
+            layoutControlItem4.TextSize = new Size(120, 22);
+            layoutControlItem5.Control = txtSoftwareVersion;
+            layoutControlItem5.Location = new Point(0, 240);
+            layoutControlItem5.Name = "layoutControlItem5";
+            layoutControlItem5.Size = new Size(780, 60);
+            layoutControlItem5.Text = "软件版本";
+            layoutControlItem5.TextSize = new Size(120, 22);
+            layoutControlItem6.Control = txtHardwareVersion;
+            layoutControlItem6.Location = new Point(0, 300);
+            layoutControlItem6.Name = "layoutControlItem6";
+            layoutControlItem6.Size = new Size(780, 60);
+            layoutControlItem6.Text = "硬件版本号";
+            layoutControlItem6.TextSize = new Size(120, 22);
+            layoutControlItem7.Control = chkIsPrototype;
+            layoutControlItem7.Location = new Point(0, 360);
+            layoutControlItem7.Name = "layoutControlItem7";
+            layoutControlItem7.Size = new Size(780, 32);
+            layoutControlItem7.TextVisible = false;
+            layoutControlItem8.Control = chkIsNeutral;
+            layoutControlItem8.Location = new Point(0, 392);
+            layoutControlItem8.Name = "layoutControlItem8";
+            layoutControlItem8.Size = new Size(780, 32);
+            layoutControlItem8.TextVisible = false;
+            layoutControlItem9.Control = chkBlackCalibrationShutter;
+            layoutControlItem9.Location = new Point(0, 424);
+            layoutControlItem9.Name = "layoutControlItem9";
+            layoutControlItem9.Size = new Size(780, 32);
+            layoutControlItem9.TextVisible = false;
+            layoutControlItem10.Control = chkEnableWavelength;
+            layoutControlItem10.Location = new Point(0, 456);
+            layoutControlItem10.Name = "layoutControlItem10";
+            layoutControlItem10.Size = new Size(780, 32);
+            layoutControlItem10.TextVisible = false;
+            layoutControlItem11.Control = chkEnableMotor;
+            layoutControlItem11.Location = new Point(0, 488);
+            layoutControlItem11.Name = "layoutControlItem11";
+            layoutControlItem11.Size = new Size(780, 32);
+            layoutControlItem11.TextVisible = false;
+            layoutControlItem12.Control = lbState;
+            layoutControlItem12.Location = new Point(0, 520);
+            layoutControlItem12.Name = "layoutControlItem12";
+            layoutControlItem12.Size = new Size(780, 36);
+            layoutControlItem12.TextVisible = false;
+            layoutControlItem13.Control = btnSave;
+            layoutControlItem13.Location = new Point(420, 556);
+            layoutControlItem13.Name = "layoutControlItem13";
+            layoutControlItem13.Size = new Size(180, 44);
+            layoutControlItem13.TextVisible = false;
+            layoutControlItem14.Control = btnClose;
+            layoutControlItem14.Location = new Point(600, 556);
+            layoutControlItem14.Name = "layoutControlItem14";
+            layoutControlItem14.Size = new Size(180, 44);
+            layoutControlItem14.TextVisible = false;
+            ClientSize = new Size(820, 640);
+            Controls.Add(layoutControl1);
+            Name = "FactorySettingForm";
+            Text = "出厂设置";
+            Load += FactorySettingForm_Load;
+            ((ISupportInitialize)layoutControl1).EndInit();
+            layoutControl1.ResumeLayout(false);
+            ResumeLayout(false);
+        }
+    }
+}
