@@ -203,9 +203,9 @@ namespace BrireTo.IQ.Handles
                     {
                         displayFunc = func.FuncOriginalImageByLine();
                     }
-                    // -1 is the argument passed to GetBlackData here; when dark-current deduction
-                    // is off, blackData stays null and PreData skips that step.
-                    blackData = GlobalSettings.CalibrationSetting.DeductingDarkCurrent ? CorrectionDataHandler.GetBlackData(-1) : null;//黑电流数据
+                    // The dark line is read from the reference itself, since GetBlackData gives null once
+                    // the new recording says dark current is deducted; when off, PreData skips that step.
+                    blackData = GlobalSettings.CalibrationSetting.DeductingDarkCurrent ? CorrectionDataHandler.LoadBlackCorrectionData()?.GetLineData(0) : null;//黑电流数据
                     if (GlobalSettings.CalibrationSetting.LensCorrection)//镜头校正
                     {
                         var info = LensAdjustInfo.FromFile(GlobalSettings.CalibrationSetting.LensCorrectionFile);
