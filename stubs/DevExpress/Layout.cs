@@ -221,9 +221,12 @@ namespace DevExpress.XtraLayout
             }
         }
 
-        protected override void OnMouseClick(MouseEventArgs e)
+        /// <summary>
+        /// Each release of the button is a click, so quick clicks that make a double click count too.
+        /// </summary>
+        protected override void OnMouseUp(MouseEventArgs e)
         {
-            base.OnMouseClick(e);
+            base.OnMouseUp(e);
             foreach (EmptySpaceItem item in root.Items.OfType<EmptySpaceItem>().ToList())
             {
                 if (ItemBounds(item).Contains(e.Location))

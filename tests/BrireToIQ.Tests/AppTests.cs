@@ -226,7 +226,7 @@ namespace BrireToIQ.Tests
             var item = layout.Root.Items.Find(i => i.Name == "emptySpaceItem3");
             var args = new MouseEventArgs(MouseButtons.Left, 1, layout.Root.Padding.Left + item.Location.X + item.Size.Width / 2,
                 layout.Root.Padding.Top + item.Location.Y + item.Size.Height / 2, 0);
-            typeof(Control).GetMethod("OnMouseClick", Hidden).Invoke(layout, new object[] { args });
+            typeof(Control).GetMethod("OnMouseUp", Hidden).Invoke(layout, new object[] { args });
         }
 
         /// <summary>

@@ -17,6 +17,8 @@ namespace BrireTo.IQ.Views
         {
             this.InitializeComponent();
             this.lbTitle.Text = title;
+            // Full screen also where no window manager maximizes the form.
+            this.Load += (s, e) => this.Bounds = Screen.PrimaryScreen.Bounds;
         }
 
         private void btnExit_Click(object sender, EventArgs e)
@@ -44,9 +46,6 @@ namespace BrireTo.IQ.Views
             base.FormBorderStyle = FormBorderStyle.None;
             base.Name = "ExternalWorkingModeForm";
             this.Text = "外部工作模式";
-            // Full screen also where no window manager maximizes the form.
-            base.StartPosition = FormStartPosition.Manual;
-            base.Bounds = Screen.PrimaryScreen.Bounds;
             base.WindowState = FormWindowState.Maximized;
             this.ResumeLayout(false);
         }
