@@ -30,7 +30,7 @@ namespace Singlechips
         private bool _waitReply = false;
         /// <summary>
         /// Setting this to true clears the receive buffer and stamps LastSendTime, so a new
-        /// exchange never parses leftover bytes. The clear happens without taking _olockDatas.
+        /// exchange never parses leftover bytes. The clear takes _olockDatas, as the data event does.
         /// </summary>
         private bool waitReply
         {
@@ -42,7 +42,7 @@ namespace Singlechips
             {
                 if (value == true)
                 {
-                    receiveDatas.Clear();
+                    lock (_olockDatas) { receiveDatas.Clear(); }
                     LastSendTime = DateTime.Now;
                 }
                 _waitReply = value;
@@ -219,7 +219,12 @@ namespace Singlechips
 
             if (!cmd.Async)
             {
-                waitReply = true;
+                // Checked again and set under the lock, so two commands at once cannot both pass.
+                lock (_olockDatas)
+                {
+                    if (waitReply) { return new Result<T>(false, default(T)); }
+                    waitReply = true;
+                }
             }
 
             return await Task.Run(() =>
@@ -228,7 +233,7 @@ namespace Singlechips
                 var sendPackages = cmd.Send();
                 T result = default(T);
                 // Packages are sent in order. The first package that exhausts its retries aborts
-                // the rest.
+                // the rest; a port closed before all were sent is a failure too.
                 while ((serialPort?.IsOpen ?? false) && sendPackagesIndex < sendPackages.Count)
                 {
                     if (!SendAndWaitForResponse(cmd, cmd.Timeout, cmd.RepeatCount, sendPackages, ref sendPackagesIndex, out result))
@@ -253,7 +258,7 @@ namespace Singlechips
                     waitReply = false;
                 }
 
-                return new Result<T>(true, result);
+                return new Result<T>(sendPackagesIndex >= sendPackages.Count, result);
             });
 
         }
