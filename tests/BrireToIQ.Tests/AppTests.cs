@@ -70,19 +70,22 @@ namespace BrireToIQ.Tests
         }
 
         [Theory]
-        [InlineData(1033, "Device Settings", "Close", "Language", "Not read")]
-        [InlineData(2052, "设备设置", "关闭", "简体中文", null)]
-        public void LoadLanguage_TranslatesFormButtonLayoutItemAndPrompt(int lcid, string title, string button, string item, string prompt)
+        [InlineData(1033, "Device Settings", "Close", "Language", "Not read", "Export")]
+        [InlineData(2052, "设备设置", "关闭", "简体中文", null, "导出")]
+        public void LoadLanguage_TranslatesFormButtonLayoutItemPromptAndGridMenu(int lcid, string title, string button, string item, string prompt, string menu)
         {
             GlobalLanguage.Load(lcid);
-            // The shipped data gives no editor a prompt: one is added to the form's entry.
-            GlobalLanguage.LanguageLibrary.Forms.Find(f => f.Key == "DevicesSettingForm")?.Controls.Add(new Item { Key = "txtFirmwareVersion", Value = "Not read" });
+            // The shipped data gives no editor a prompt and has no grid: entries are added to the form's.
+            GlobalLanguage.LanguageLibrary.Forms.Find(f => f.Key == "DevicesSettingForm")?.Controls.AddRange(new[] {
+                new Item { Key = "txtFirmwareVersion", Value = "Not read" }, new Item { Key = "mnuExport", Value = "Export" } });
             using (var form = new DevicesSettingForm())
             {
+                var export = new ToolStripMenuItem("导出") { Name = "mnuExport" };
+                form.Controls.Add(new DevExpress.XtraGrid.GridControl { ContextMenuStrip = new ContextMenuStrip { Items = { new ToolStripSeparator(), export } } });
                 form.LoadLanguage(form);
                 var layout = Find<LayoutControl>(form, "layoutControl1");
-                Assert.Equal(new[] { title, button, item, prompt }, new[] { form.Text, Find<Control>(form, "btnCancel").Text,
-                    layout.Root.Items.Find(i => i.Name == "layoutControlItem3").Text, Find<TextEdit>(form, "txtFirmwareVersion").Properties.NullText });
+                Assert.Equal(new[] { title, button, item, prompt, menu }, new[] { form.Text, Find<Control>(form, "btnCancel").Text,
+                    layout.Root.Items.Find(i => i.Name == "layoutControlItem3").Text, Find<TextEdit>(form, "txtFirmwareVersion").Properties.NullText, export.Text });
             }
         }
 
@@ -113,6 +116,33 @@ namespace BrireToIQ.Tests
                 Assert.Equal(1033, GlobalSettings.ApplySetting.Language);
                 Assert.Equal(1033, (int)JObject.Parse(File.ReadAllText(files.Keys.First()))["Language"]);
             }
+        }
+
+        [Fact]
+        public void LineScanMode_WhenLeavingItFails_ClosesTheLoadingWindowAndTells()
+        {
+            CameraHandler.Init(null, null);
+            ActionEvent.Reconnect = () => throw new InvalidOperationException("reconnect failed");
+            var seen = new List<string>();
+            var loadingLeft = true;
+            // Clicked on a thread of its own, as the program's UI thread is: no pool thread, so the
+            // board calls' tasks are not run inline under the window's synchronization context.
+            var ui = new System.Threading.Thread(() =>
+            {
+                using (Answer("ExternalWorkingModeForm", DialogResult.Abort, seen))
+                using (Answer("MessageBoxForm", DialogResult.OK, seen))
+                using (var form = Show())
+                {
+                    Find<Button>(form, "btnComputerScan").PerformClick();
+                    loadingLeft = Application.OpenForms.Cast<Form>().Any(f => f.Visible && f.Controls.OfType<Label>().Any(l => l.Text == "正在退出外部线扫描模式"));
+                }
+            });
+            ui.Start();
+            Assert.True(ui.Join(60000));
+            ActionEvent.Reconnect = null;
+            // The mode window, then the message box (no title) that tells of the failure.
+            Assert.Equal(new[] { "外部工作模式", "外部线扫描模式", "" }, seen);
+            Assert.False(loadingLeft);
         }
 
         [Fact]
@@ -238,7 +268,7 @@ namespace BrireToIQ.Tests
             var timer = new Timer { Interval = 50 };
             timer.Tick += (s, e) =>
             {
-                var form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Name == name && f.Visible);
+                var form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => (f.Name == name || f.GetType().Name == name) && f.Visible);
                 if (form != null)
                 {
                     timer.Stop();

@@ -8,6 +8,7 @@ using System.Drawing;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Kind = Hyperspectral.ReflCharFile.CorrectionHeader.CorrectionType;
 
@@ -22,7 +23,7 @@ namespace BrireToIQ.Tests
     {
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "capture-" + Guid.NewGuid());
         public readonly string DarkFile, WhiteboardFile, SheetFile;
-        public readonly Grab White, Black, Corrected, Sample;
+        public readonly Grab White, Black, Corrected, Stopped, Sample;
         private readonly List<string> files = new List<string>();
 
         public class Grab
@@ -52,6 +53,7 @@ namespace BrireToIQ.Tests
             White = Capture(EnumGrabType.Whiteboard);
             Black = Capture(EnumGrabType.Blackboard);
             Corrected = Capture(EnumGrabType.GrabData);
+            Stopped = Capture(EnumGrabType.Whiteboard, 3);
             calibration.DeductingDarkCurrent = calibration.LensCorrection = false;
             WhiteboardFile = Reference(Kind.Surface, 128, White.Lines.SelectMany(l => l).ToArray());
             SheetFile = Sheet(new object[] { 400, 50 }, new object[] { 1000, 50 });
@@ -113,13 +115,26 @@ namespace BrireToIQ.Tests
             CorrectionDataHandler.InitCorrectionData();
         }
 
-        private Grab Capture(EnumGrabType type)
+        /// <summary>
+        /// A capture; with <paramref name="stopAt"/>, the user stops it as that frame arrives,
+        /// while the frames after the first still wait to be processed (the processing loop is
+        /// held at its lock meanwhile, as when it lags behind the camera).
+        /// </summary>
+        private Grab Capture(EnumGrabType type, int stopAt = 0)
         {
+            var lag = typeof(CameraHandler).GetField("lockPreData", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            Action<Cameras.GrabData> stop = d =>
+            {
+                if (stopAt > 0 && CameraHandler.GrabNumber == 1) { Monitor.Enter(lag); }
+                if (stopAt > 0 && CameraHandler.GrabNumber == stopAt) { CameraHandler.StopGrab(); Monitor.Exit(lag); }
+            };
+            CameraHandler.Camera.GrabedData += stop;
             using (var done = new ManualResetEventSlim())
             {
                 CameraHandler.StartGrab(type, null, done.Set);
                 Xunit.Assert.True(done.Wait(30000), type + " not completed");
             }
+            CameraHandler.Camera.GrabedData -= stop;
             var spe = CameraHandler.Spe;
             var lines = new float[spe.Lines][];
             spe.ParallelForFrame(0, spe.Lines, (x, data) => lines[x] = Numbers.ToFloat(data, spe.DataType));

@@ -72,6 +72,25 @@ namespace BrireToIQ.Tests
             // Boards are stored as the camera sent them, even with the corrections switched on.
             Assert.Equal(f.Sample.Lines, f.White.Lines);
             Assert.Equal(f.Sample.Lines.Take(100), f.Black.Lines);
+            // A capture the user stops as its third frame arrives keeps all three.
+            Assert.Equal(f.White.Lines.Take(3), f.Stopped.Lines);
+            Assert.Contains("lines = 3\n", f.Stopped.Header);
+        }
+
+        [Fact]
+        public void DisplaySettings_SavedBeforeTheBandsAreKnown_KeepTheChosenWavelengthAndDefaults()
+        {
+            var wavelength = GlobalSettings.CameraSetting.Wavelength;
+            var list = wavelength.Value;
+            var display = new DisplaySettings { OriginalRedChannel = 40 };
+            wavelength.Value = null;
+            var saved = display.Save();
+            wavelength.Value = list.Skip(8).ToArray();
+            var loaded = JsonConvert.DeserializeObject<DisplaySettings>(File.ReadAllText(Path.Combine(GlobalSettings.ApplyInfo.CameraPath, "DisplaySettings.json")));
+            var read = (loaded.OriginalRedChannel, loaded.OriginalRedThreshold);
+            wavelength.Value = list;
+            // The band list now starts above 465 nm: the default threshold is 30 % of 4096.
+            Assert.Equal((true, 32, 1228), (saved, read.OriginalRedChannel, read.OriginalRedThreshold));
         }
 
         [Fact]
@@ -131,6 +150,23 @@ namespace BrireToIQ.Tests
             f.Use(broken, null);
             Assert.Null(CorrectionDataHandler.LoadWhiteCorrectionData());
             Assert.False(File.Exists(broken));
+            // One that cannot be opened for now is kept.
+            var locked = f.Reference(Kind.Point, 1, point);
+            using (File.Open(locked, FileMode.Open, FileAccess.Read, FileShare.None))
+            {
+                f.Use(locked, null);
+                Assert.Null(CorrectionDataHandler.LoadWhiteCorrectionData());
+            }
+            Assert.True(File.Exists(locked));
+
+            // A single-sample dark is taken band by band from a surface white's line and point.
+            CameraHandler.Spe.Hdr.DeductingDarkCurrent = true;
+            f.Use(f.WhiteboardFile, f.Reference(Kind.Point, 1, Enumerable.Range(10, Bands).Select(v => (float)v).ToArray()));
+            var line = CorrectionDataHandler.GetWhiteData(3);
+            var one = CorrectionDataHandler.GetWhiteData(3, 30);
+            CameraHandler.Spe.Hdr.DeductingDarkCurrent = false;
+            Assert.Equal(f.White.Lines[3].Select((v, i) => Math.Max(v - 10 - i / Samples, 0)), line);
+            Assert.Equal(Enumerable.Range(0, Bands).Select(b => line[30 + b * Samples]), one);
         }
 
         [Theory]

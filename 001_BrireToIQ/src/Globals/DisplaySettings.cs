@@ -22,6 +22,7 @@ namespace BrireTo.IQ.Globals
         /// wavelength list, but the stored value is a wavelength, so the choice still points at the
         /// nearest band if the list changes.
         /// </summary>
+        [JsonIgnore]
         public int OriginalRedChannel
         {
             get
@@ -79,6 +80,7 @@ namespace BrireTo.IQ.Globals
         /// Green band for the original-colour view. It uses the same scheme as red, with 535 as the
         /// default target.
         /// </summary>
+        [JsonIgnore]
         public int OriginalGreenChannel
         {
             get
@@ -125,6 +127,7 @@ namespace BrireTo.IQ.Globals
         /// Blue band for the original-colour view. It uses the same scheme as red, with 465 as the
         /// default target.
         /// </summary>
+        [JsonIgnore]
         public int OriginalBlueChannel
         {
             get
@@ -171,11 +174,14 @@ namespace BrireTo.IQ.Globals
         }
 
         /// <summary>
-        /// These hold wavelengths rather than indices, and -1 means not chosen yet. The properties
-        /// are private, so Newtonsoft.Json does not serialize them by default.
+        /// These hold wavelengths rather than indices, and -1 means not chosen yet. They are what
+        /// DisplaySettings.json stores, so a reload keeps the wavelength and not the index.
         /// </summary>
+        [JsonProperty]
         private float originalRedChannel { get; set; } = -1;
+        [JsonProperty]
         private float originalGreenChannel { get; set; } = -1;
+        [JsonProperty]
         private float originalBlueChannel { get; set; } = -1;
 
         /// <summary>
@@ -183,6 +189,7 @@ namespace BrireTo.IQ.Globals
         /// 20% when the sensor covers 465 to 700 and 30% otherwise. For example, Mono12 gives 4096
         /// * 0.2 = 819.
         /// </summary>
+        [JsonIgnore]
         public int OriginalRedThreshold
         {
             get
@@ -193,10 +200,10 @@ namespace BrireTo.IQ.Globals
                 {
                     var info = GlobalSettings.CameraSetting.PixelFormat;
 
-                    if (info == null)
+                    if (info == null || GlobalSettings.CameraSetting.Wavelength.Value == null)
                     {
                         // Returns 0 without caching, so a later read can still compute the default
-                        // once the pixel format is known.
+                        // once the pixel format and the wavelength list are known.
                         return 0;
                     }
 
@@ -223,8 +230,6 @@ namespace BrireTo.IQ.Globals
                             break;
                     }
 
-                    // This path does not check Wavelength.Value for null, unlike the channel
-                    // getters.
                     var list = GlobalSettings.CameraSetting.Wavelength.Value.ToList();
                     var first = list.First();
                     var last = list.Last();
@@ -241,6 +246,7 @@ namespace BrireTo.IQ.Globals
         /// Default green threshold. It is 30% of full scale in both branches. For example, Mono10
         /// gives 1024 * 0.3 = 307.
         /// </summary>
+        [JsonIgnore]
         public int OriginalGreenThreshold
         {
             get
@@ -249,7 +255,7 @@ namespace BrireTo.IQ.Globals
                 {
                     var info = GlobalSettings.CameraSetting.PixelFormat;
 
-                    if (info == null)
+                    if (info == null || GlobalSettings.CameraSetting.Wavelength.Value == null)
                     {
                         return 0;
                     }
@@ -291,6 +297,7 @@ namespace BrireTo.IQ.Globals
         /// Default blue threshold. It is 10% of full scale when the sensor covers 465 to 700, and
         /// 30% otherwise. For example, Mono8 gives 25.
         /// </summary>
+        [JsonIgnore]
         public int OriginalBlueThreshold
         {
             get
@@ -299,7 +306,7 @@ namespace BrireTo.IQ.Globals
                 {
                     var info = GlobalSettings.CameraSetting.PixelFormat;
 
-                    if (info == null)
+                    if (info == null || GlobalSettings.CameraSetting.Wavelength.Value == null)
                     {
                         return 0;
                     }
@@ -336,8 +343,11 @@ namespace BrireTo.IQ.Globals
             set => originalBlueThreshold = value;
         }
 
+        [JsonProperty]
         private int originalRedThreshold { get; set; } = -1;
+        [JsonProperty]
         private int originalGreenThreshold { get; set; } = -1;
+        [JsonProperty]
         private int originalBlueThreshold { get; set; } = -1;
         #endregion
 
@@ -347,6 +357,7 @@ namespace BrireTo.IQ.Globals
         /// Red band for the radiance-imaging view. It follows the same wavelength-backed index
         /// scheme and defaults as the original-colour red band.
         /// </summary>
+        [JsonIgnore]
         public int ReflectivityRedChannel
         {
             get
@@ -394,6 +405,7 @@ namespace BrireTo.IQ.Globals
         /// <summary>
         /// Green band for the radiance-imaging view, with a default target of 535.
         /// </summary>
+        [JsonIgnore]
         public int ReflectivityGreenChannel
         {
             get
@@ -439,6 +451,7 @@ namespace BrireTo.IQ.Globals
         /// <summary>
         /// Blue band for the radiance-imaging view, with a default target of 465.
         /// </summary>
+        [JsonIgnore]
         public int ReflectivityBlueChannel
         {
             get
@@ -498,8 +511,11 @@ namespace BrireTo.IQ.Globals
         /// These hold wavelengths with -1 as the unset marker, and are kept apart from the
         /// original-colour choices.
         /// </summary>
+        [JsonProperty]
         private float reflectivityRedChannel { get; set; } = -1;
+        [JsonProperty]
         private float reflectivityGreenChannel { get; set; } = -1;
+        [JsonProperty]
         private float reflectivityBlueChannel { get; set; } = -1;
 
         #endregion

@@ -370,9 +370,8 @@ namespace BrireTo.IQ.Handles
                 samples = 100;
             }
             LogTool.WriteLog($"开始抓图 当前配置 帧率：{frameRateMax} 采集行数：{samples} 波段个数：{GlobalSettings.CameraSetting.Bands.Value} 采样合并：{strideSample} 波长合并：{GlobalSettings.CameraSetting.BandBinning.Value}");
-            // This line calls Camera directly, before the null-conditional call below, so it
-            // throws when the camera is not open.
-            LogTool.WriteLog($"开始抓图 相机配置 帧率：{Camera.GetAcquisitionFrameRate().Value} 采集行数：{Camera.GetSamples().Value} 波段个数：{Camera.GetBands().Value} 采样合并：{Camera.GetSampleBinning().Value} 波长合并：{Camera.GetBandBinning().Value}");
+            // Like the call below, this line tolerates a missing camera; its values are then empty.
+            LogTool.WriteLog($"开始抓图 相机配置 帧率：{Camera?.GetAcquisitionFrameRate().Value} 采集行数：{Camera?.GetSamples().Value} 波段个数：{Camera?.GetBands().Value} 采样合并：{Camera?.GetSampleBinning().Value} 波长合并：{Camera?.GetBandBinning().Value}");
             Camera?.StartGrab(frameRateMax, samples, strideSample, true);
         }
         /// <summary>
@@ -381,9 +380,9 @@ namespace BrireTo.IQ.Handles
         public static void StopGrab()
         {
             Camera?.StopGrab();
-            // A new queue is assigned rather than cleared; a PreData loop that is still running
-            // reads the field on each pass and so sees the new, empty queue.
-            GrabDatas = new ConcurrentQueue<GrabData>();
+            // A running PreData loop drains the frames still queued, so the sample keeps its last
+            // lines; only when none runs is a new, empty queue assigned.
+            if (IsGrabCompleted) { GrabDatas = new ConcurrentQueue<GrabData>(); }
         }
         /// <summary>
         /// 处理数据
@@ -441,9 +440,9 @@ namespace BrireTo.IQ.Handles
                             ImageIndex = ImageIndex + 1 >= ImageBytes.Length ? 0 : ImageIndex + 1;
                             ImageNum++;
                         }
-                        catch
+                        catch (Exception ex)
                         {
-                            LogTool.WriteLog("PreData方法保存错误 grabData.Values.Length =" + grabData.Values.Length);
+                            LogTool.WriteLog("PreData方法保存错误 grabData.Values.Length =" + grabData.Values.Length, ex);
                             continue;
                         }
                     }
@@ -451,9 +450,9 @@ namespace BrireTo.IQ.Handles
             }
             try
             {
-                // The line count is set to every processed frame, even when this exceeds the ring
-                // size used for line indices.
-                Spe.Hdr.Lines = ImageNum;
+                // The line count is the processed frames, at most the ring size used for line
+                // indices, since the file holds no more lines than that.
+                Spe.Hdr.Lines = Math.Min(ImageNum, ImageBytes.Length);
                 // The ring only wrapped if more frames arrived than it holds; the file is then
                 // shifted by the number of slots after ImageIndex, so the oldest kept line comes
                 // first. Example: 5 slots, ImageIndex 2 gives a shift of 3.

@@ -30,8 +30,9 @@ namespace BrireTo.IQ.Handles
                 if (CameraHandler.Spe.Hdr.DeductingDarkCurrent.GetValueOrDefault() && black != null)
                 {
                     // The dark reference is always read from line 0, and it uses the caller's
-                    // sample even when the white sample was reset to 0.
-                    var dark = black.GetPointData(0, sample);
+                    // sample even when the white sample was reset to 0; a single-sample dark
+                    // reference has only sample 0.
+                    var dark = black.GetPointData(0, black.Samples == 1 ? 0 : sample);
                     for (int i = 0; i < data.Length; i++)
                     {
                         // The floor at zero stops the white level from going negative, for example
@@ -47,10 +48,12 @@ namespace BrireTo.IQ.Handles
                 var data = white.GetLineData(line);
                 if (CameraHandler.Spe.Hdr.DeductingDarkCurrent.GetValueOrDefault() && black != null)
                 {
+                    // A single-sample dark reference holds one value per band, which applies to
+                    // every sample of the band-major white line.
                     var dark = black.GetLineData(0);
                     for (int i = 0; i < data.Length; i++)
                     {
-                        data[i] = Math.Max(data[i] - dark[i], 0);
+                        data[i] = Math.Max(data[i] - dark[black.Samples == 1 ? i / white.Samples : i], 0);
                     }
                 }
                 return data;
@@ -89,9 +92,9 @@ namespace BrireTo.IQ.Handles
         }
 
         /// <summary>
-        /// Loads only when nothing is cached and a path is configured. If the file cannot be read,
-        /// it is logged and deleted from disk, so the next call returns null instead of failing
-        /// again.
+        /// Loads only when nothing is cached and a path is configured. If the file's content is
+        /// invalid, it is logged and deleted from disk, so the next call returns null instead of
+        /// failing again; a file that cannot be opened (locked, no access) is only logged and kept.
         /// </summary>
         public static CorrectionData LoadWhiteCorrectionData()
         {
@@ -104,7 +107,10 @@ namespace BrireTo.IQ.Handles
                 catch (Exception ex)
                 {
                     Log.LogTool.WriteLog("读取校正文件失败", ex);
-                    System.IO.File.Delete(Globals.GlobalSettings.CalibrationSetting.WhiteCorrectionFile);
+                    if (!(ex is System.IO.IOException || ex is UnauthorizedAccessException))
+                    {
+                        System.IO.File.Delete(Globals.GlobalSettings.CalibrationSetting.WhiteCorrectionFile);
+                    }
                     white = null;
                 }
             }
@@ -122,7 +128,10 @@ namespace BrireTo.IQ.Handles
                 catch (Exception ex)
                 {
                     Log.LogTool.WriteLog("读取校正文件失败", ex);
-                    System.IO.File.Delete(Globals.GlobalSettings.CalibrationSetting.BlackCorrectionFile);
+                    if (!(ex is System.IO.IOException || ex is UnauthorizedAccessException))
+                    {
+                        System.IO.File.Delete(Globals.GlobalSettings.CalibrationSetting.BlackCorrectionFile);
+                    }
                     black = null;
                 }
             }

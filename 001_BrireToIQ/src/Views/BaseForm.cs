@@ -265,7 +265,7 @@ namespace BrireTo.IQ.Views
 
                         if (gridControl.ContextMenuStrip != null)
                         {
-                            foreach (ToolStripMenuItem tsmi in gridControl.ContextMenuStrip.Items)
+                            foreach (ToolStripMenuItem tsmi in gridControl.ContextMenuStrip.Items.OfType<ToolStripMenuItem>())
                             {
                                 var item = items.Find(i => i.Key == tsmi.Name);
                                 if (item != null)
@@ -293,10 +293,10 @@ namespace BrireTo.IQ.Views
                                     }
 
                                     var repositoryItem = gc.ColumnEdit;
-                                    if (repositoryItem != null && repositoryItem is DevExpress.XtraEditors.Repository.RepositoryItem)
+                                    if (repositoryItem != null && repositoryItem is DevExpress.XtraEditors.Repository.RepositoryItemButtonEdit)
                                     {
-                                        // A translation for a column's in-place editor replaces
-                                        // the caption of that editor's first button.
+                                        // A translation for a column's in-place button editor
+                                        // replaces the caption of that editor's first button.
                                         var oitem = items.Find(i => i.Key == repositoryItem.Name);
                                         if (oitem != null)
                                         {

@@ -109,8 +109,8 @@ namespace BrireTo.IQ.Views
                 {
                     LoadingHelper.ShowLoading(base.ParentForm, "切换中".ToMultiLanguage(), "正在切换至外部线扫描模式".ToMultiLanguage(), 0, false, null, true, true);
                     // The camera working mode is set before the single-chip controller switches to
-                    // scan mode; either call throwing skips the mode form and lands in the catch
-                    // with the loading overlay possibly still shown.
+                    // scan mode; either call throwing skips the mode form and lands in the catch,
+                    // which closes the loading overlay.
                     CameraHandler.Camera.SetWorkingMode(EnumWorkingMode.AdaptiveFrameline);
                     SinglechipHandler.SetScanMode();
                     LoadingHelper.CloseLoading();
@@ -131,6 +131,7 @@ namespace BrireTo.IQ.Views
                 }
                 catch (Exception exception)
                 {
+                    LoadingHelper.CloseLoading();
                     MessageBox.Show(exception.Message);
                 }
             }
