@@ -122,13 +122,17 @@ namespace BrireToIQ.Tests
         /// </summary>
         private Grab Capture(EnumGrabType type, int stopAt = 0)
         {
-            var lag = typeof(CameraHandler).GetField("lockPreData", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            Action<Cameras.GrabData> stop = d =>
+            Action<Cameras.GrabData> stop = null;
+            if (stopAt > 0)
             {
-                if (stopAt > 0 && CameraHandler.GrabNumber == 1) { Monitor.Enter(lag); }
-                if (stopAt > 0 && CameraHandler.GrabNumber == stopAt) { CameraHandler.StopGrab(); Monitor.Exit(lag); }
-            };
-            CameraHandler.Camera.GrabedData += stop;
+                var lag = typeof(CameraHandler).GetField("lockPreData", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                stop = d =>
+                {
+                    if (CameraHandler.GrabNumber == 1) { Monitor.Enter(lag); }
+                    if (CameraHandler.GrabNumber == stopAt) { CameraHandler.StopGrab(); Monitor.Exit(lag); }
+                };
+                CameraHandler.Camera.GrabedData += stop;
+            }
             using (var done = new ManualResetEventSlim())
             {
                 CameraHandler.StartGrab(type, null, done.Set);
